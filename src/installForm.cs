@@ -468,7 +468,10 @@ namespace vOKOinstaller
 						throw new System.Net.WebException(ex.Message, ex.InnerException, ex.Status, ex.Response);
 					}
 				}
-				xdoc.LoadXml(new StreamReader(httpResp.GetResponseStream()).ReadToEnd());
+				StreamReader sr = new StreamReader(httpResp.GetResponseStream());
+				String xml = sr.ReadToEnd();
+				sr.Close();
+				xdoc.LoadXml(xml);
 			}
 			else
 			{

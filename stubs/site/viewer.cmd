@@ -1,0 +1,4 @@
+@echo off
+rem Ukázkový prohlížeč dokumentů vOKO: vypíše otevřený soubor.
+type %1
+pause
