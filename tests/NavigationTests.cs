@@ -8,7 +8,7 @@ namespace vOKOinstaller.Tests
 	public class NavigationTests
 	{
 		[Fact]
-		public void BackGoesToTheStartAndKonecAsksBeforeLeaving()
+		public void BrowseBackAndKonecAskingBeforeLeaving()
 		{
 			using (Wizard wizard = new Wizard(Wizard.Site))
 			{
@@ -17,8 +17,13 @@ namespace vOKOinstaller.Tests
 				Thread.Sleep(1500);
 				Wizard.Key("Return");
 				Thread.Sleep(1000);
-				// On the settings page "<- Zpět" lies two tabs past the focused "Dále ->"; on the start page "Dále ->" loads the description again.
-				Wizard.Key("Tab", "Tab", "Return");
+				// On the settings page "Procházet..." lies a tab before the focused "Dále ->"; it opens the folder dialog, which Escape cancels.
+				Wizard.Key("shift+Tab", "space");
+				Assert.True(Wizard.WaitWindow("Browse For Folder"));
+				Wizard.Key("Escape");
+				Wizard.Until(() => !Wizard.WindowOpen("Browse For Folder"), "the folder dialog to close");
+				// "<- Zpět" lies three tabs past "Procházet..."; on the start page "Dále ->" loads the description again.
+				Wizard.Key("Tab", "Tab", "Tab", "Return");
 				Thread.Sleep(1000);
 				Wizard.Key("Return");
 				Wizard.Until(() => wizard.RequestsFor("install.xml")==2, "the start page to load the description again");
