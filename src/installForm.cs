@@ -631,10 +631,18 @@ namespace vOKOinstaller
 							return false;
 						}
 					}
+					else
+					{
+						// Délka neudána (např. chunked): číst do konce odpovědi
+						MemoryStream memStream = new MemoryStream();
+						httpStreamReader.BaseStream.CopyTo(memStream);
+						httpStreamReader.Close();
+						buffer = memStream.ToArray();
+					}
 					outputBox.Text+="Stahování dokončeno, ukládám soubor...";
 					Application.DoEvents();
 					FileStream outFile = new FileStream(dst,FileMode.Create,FileAccess.Write);
-					if (httpResp.ContentLength>0) outFile.Write(buffer,0,buffer.Length);
+					outFile.Write(buffer,0,buffer.Length);
 					outFile.Close();
 					outputBox.Text+="Hotovo."+Environment.NewLine;
 					Application.DoEvents();
@@ -739,6 +747,7 @@ namespace vOKOinstaller
 			catch (Exception ex)
 			{
 				System.Windows.Forms.MessageBox.Show("Chyba v definici podmínek: "+ex.Message, "Chyba serveru!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				rslt=false;
 			}
 			return rslt;
 		}
@@ -1305,9 +1314,9 @@ namespace vOKOinstaller
 								{
 									FileInfo file = new FileInfo(localPath);
 									file.Delete();
+									outputBox.Text+="Soubor "+localPath+" smazán."+Environment.NewLine;
 								}
 								catch {}
-								outputBox.Text+="Soubor "+localPath+" smazán."+Environment.NewLine;
 								Application.DoEvents();
 								break;
 							case "run":
@@ -1315,9 +1324,9 @@ namespace vOKOinstaller
 								{
 									FileInfo file = new FileInfo(installPath+"\\"+uri);
 									file.Delete();
+									outputBox.Text+="Soubor "+installPath+"\\"+uri+" smazán."+Environment.NewLine;
 								}
 								catch {}
-								outputBox.Text+="Soubor "+installPath+"\\"+uri+" smazán."+Environment.NewLine;
 								Application.DoEvents();
 								break;
 							case "install":

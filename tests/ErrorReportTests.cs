@@ -63,8 +63,8 @@ namespace vOKOinstaller.Tests
 				wizard.WalkToInstall();
 				Assert.True(Wizard.WaitWindow("Chyba serveru!"));
 				Wizard.Key("Return");
-				Wizard.Until(() => wizard.RequestsFor("a.txt")==1, "the install to go on");
 				Wizard.Close(p);
+				Assert.Equal(0, wizard.RequestsFor("a.txt"));
 			}
 		}
 	}

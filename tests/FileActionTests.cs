@@ -17,9 +17,11 @@ namespace vOKOinstaller.Tests
 				+"<vOKO:File action=\"run\" path=\"http://localhost:8470/setup.exe\"><vOKO:Uninstall action=\"run\" params=\"--remove all\" /></vOKO:File>"
 				+"<vOKO:File action=\"install\" path=\"http://localhost:8470/component.msi\" license=\"http://localhost:8470/component.txt\" />"
 				+"<vOKO:File action=\"download\" path=\"http://localhost:8470/ie.txt\" cond=\"no-mshtml\" />"
-				+"<vOKO:File action=\"download\" path=\"http://localhost:8470/old.txt\" cond=\"winver&lt;1.0\" />",
+				+"<vOKO:File action=\"download\" path=\"http://localhost:8470/old.txt\" cond=\"winver&lt;1.0\" />"
+				+"<vOKO:File action=\"download\" path=\"http://localhost:8470/cgi-bin/stream.txt\" />",
 				"component.msi", "component.txt", "ie.txt", "old.txt"))
 			{
+				wizard.ServeWithoutLength("stream.txt", "obsah bez delky");
 				Process p = wizard.StartInstaller(Wizard.Installer, new String[0], wizard.PayloadEnvironment(null));
 				wizard.WalkToInstall();
 				// The component's licence comes back mid-install; its "Souhlasím" takes the space bar there (Mono drops Return inside the install's wait loop).
@@ -34,10 +36,11 @@ namespace vOKOinstaller.Tests
 				Assert.True(File.Exists(Path.Combine(wizard.Folder, "component.msi")));
 				Assert.True(File.Exists(Path.Combine(wizard.Folder, "ie.txt")), "no-mshtml holds here");
 				Assert.Equal(0, wizard.RequestsFor("old.txt"));
+				Assert.Equal("obsah bez delky", File.ReadAllText(Path.Combine(wizard.Folder, "stream.txt")));
 				XmlDocument uninst = new XmlDocument();
 				uninst.Load(Path.Combine(wizard.Folder, "uninst.xml"));
 				XmlNodeList files = uninst.DocumentElement.GetElementsByTagName("vOKO:File");
-				Assert.Equal(3, files.Count);
+				Assert.Equal(4, files.Count);
 				Assert.Equal("--remove all", ((XmlElement)files[0].FirstChild).GetAttribute("params"));
 				Assert.Equal("component.txt", ((XmlElement)files[1]).GetAttribute("license"));
 

@@ -30,7 +30,7 @@ namespace vOKOinstaller.Tests
 		public Wizard(String siteDir)
 		{
 			Folder = Path.Combine(Path.GetTempPath(), "voko-test-"+Guid.NewGuid().ToString("N").Substring(0, 8));
-			ProcessStartInfo info = new ProcessStartInfo("python3", "-u -m http.server "+Port+" --bind 127.0.0.1 --directory \""+siteDir+"\"");
+			ProcessStartInfo info = new ProcessStartInfo("python3", "-u -m http.server "+Port+" --cgi --bind 127.0.0.1 --directory \""+siteDir+"\"");
 			info.UseShellExecute = false;
 			info.RedirectStandardError = true;
 			info.RedirectStandardOutput = true;
@@ -70,6 +70,15 @@ namespace vOKOinstaller.Tests
 			return wizard;
 		}
 		private String ownSite;
+
+		/// <summary>Serves "cgi-bin/"+name through a CGI script, whose reply has no Content-Length, as a chunked download has none.</summary>
+		public void ServeWithoutLength(String name, String content)
+		{
+			String script = Path.Combine(ownSite, "cgi-bin", name);
+			Directory.CreateDirectory(Path.GetDirectoryName(script));
+			File.WriteAllText(script, "#!/bin/sh\necho 'Content-Type: text/plain'\necho\nprintf '"+content+"'\n");
+			Process.Start("chmod", "+x \""+script+"\"").WaitForExit();
+		}
 
 		/// <summary>Where the test's own "run" payload logs its runs.</summary>
 		public Dictionary<String, String> PayloadEnvironment(String exitCode)
