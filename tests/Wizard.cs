@@ -155,15 +155,21 @@ namespace vOKOinstaller.Tests
 			Xdotool(args);
 		}
 
+		/// <summary>Runs xdotool; a search that a window closing under it ends with an X error (BadWindow) is run again.</summary>
 		public static int Xdotool(params String[] args)
 		{
 			ProcessStartInfo info = new ProcessStartInfo("timeout", "30 xdotool "+String.Join(" ", Array.ConvertAll(args, a => "\""+a+"\"")));
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
-			Process p = Process.Start(info);
-			p.StandardOutput.ReadToEnd();
-			p.WaitForExit();
-			return p.ExitCode;
+			info.RedirectStandardError = true;
+			while (true)
+			{
+				Process p = Process.Start(info);
+				p.StandardOutput.ReadToEnd();
+				String errors = p.StandardError.ReadToEnd();
+				p.WaitForExit();
+				if (args[0]!="search" || !errors.Contains("X Error")) return p.ExitCode;
+			}
 		}
 
 		public static void Until(Func<bool> condition, String what)
