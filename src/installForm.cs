@@ -47,7 +47,7 @@ namespace vOKOinstaller
 		private bool installing;
 		private bool closing;
 		private bool deleteStuff;
-		private String installPath;
+		private String instUrl;
 		private String uninstallPath;
 		private XmlDocument instDoc;
 		private XmlDocument uninstDoc;
@@ -1392,7 +1392,7 @@ namespace vOKOinstaller
 		{
 			proxyBypass=false;
 			System.Resources.ResourceManager resManager = new System.Resources.ResourceManager("vOKOinstaller.config", System.Reflection.Assembly.GetEntryAssembly());
-			installPath = resManager.GetString("instUrl");
+			instUrl = resManager.GetString("instUrl");
 			resManager.ReleaseAllResources();
 			try
 			{
@@ -1540,7 +1540,7 @@ namespace vOKOinstaller
 				#region Načíst informace o aplikaci
 				try
 				{
-					XmlLoad(installPath, ref instDoc);
+					XmlLoad(instUrl, ref instDoc);
 				}
 				catch (Exception ex)
 				{
