@@ -620,7 +620,7 @@ namespace vOKOinstaller
 						{
 							totalReadBytes+=readBytes;
 							rb=(totalReadBytes+needBytes<buffer.Length)?needBytes:buffer.Length-totalReadBytes;
-							progressBar.Value = (int)(((float)totalReadBytes/(float)buffer.Length)*100.0f);
+							progressBar.Value = (int)(((float)totalReadBytes/buffer.Length)*100.0f);
 							Application.DoEvents();
 							if (totalReadBytes>=buffer.Length)break;
 						}
@@ -668,7 +668,7 @@ namespace vOKOinstaller
 		}
 		private static void wse_test()
 		{
-			Microsoft.Web.Services.UriList foo = new Microsoft.Web.Services.UriList();
+			Microsoft.Web.Services.UriList uriList = new Microsoft.Web.Services.UriList();
 		}
 		private static void wse2_test()
 		{
